@@ -586,3 +586,18 @@ public class CODE_PAYMENT{
 	private string _ValidKey;
 	#endregion Private Members
 }
+
+/// <summary>
+/// The TopupCard reply read by TopUpCard; data is the log that the reply carries as JSON text.
+/// </summary>
+public class TopUpResult{
+	public int code;
+	public string msg;
+	public Data data;
+
+	public class Data{
+		public int LogID, Amount, Status, WalletID, Balance, Promotion;
+		public string ServiceID, ServiceName, OrderID, OrderInfo, Created, RedirectURL, Signature, ResponseMsg, UserName;
+		public bool Enabled;
+	}
+}
