@@ -12,7 +12,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The jobs run through the SDK, as a game calls it, against the stand-in services this process starts.
-public class ServiceTests {
+public partial class ServiceTests {
     static readonly Server server = new Server(SdkTests.Settings);
     static readonly string address = server.Start(0);
 

@@ -1,8 +1,10 @@
 /*
- * Plain stand-in for the web services the SDK talks to: the account and sign-in service
+ * Plain stand-in for the web services the SDK talks to: the account, sign-in and billing service
  * (https://id.caldalio.example/...) and the app-open report service (http://sdkws.igosu.example/gWS.asmx),
- * on 127.0.0.1. It knows the one game client of the settings file it is given, keeps accounts, tokens
- * and codes in memory, and checks every signature the SDK sends against the fields it received.
+ * on 127.0.0.1. It knows the one game client of the settings file it is given, keeps accounts, tokens,
+ * codes, wallets, cards and orders in memory, and checks every signature the SDK sends against the
+ * fields it received. Billing answers unpaid: it knows no card and no order is paid; only test code
+ * changes that, through AddCard and PayOrder.
  * Run: CaldalioServer <settings file> [port, 5080 when none is given]
  */
 using System;
@@ -29,11 +31,20 @@ namespace CaldalioServer {
         readonly Dictionary<string, Account> tokens = new Dictionary<string, Account>();
         readonly Dictionary<string, Account> codes = new Dictionary<string, Account>();
         readonly Dictionary<string, string> otps = new Dictionary<string, string>();
+        readonly Dictionary<(string type, string serial, string pin), int> cards = new Dictionary<(string, string, string), int>();
+        readonly Dictionary<string, Order> orders = new Dictionary<string, Order>();
         public readonly List<string> Reports = new List<string>();
+        int logs;
 
         class Account {
             public int Id, SmsStatus, Balance;
             public string Name, Password, Email;
+        }
+
+        class Order {
+            public string Info, Token = Guid.NewGuid().ToString("N");
+            public int Amount;
+            public bool Paid, Recharged;
         }
 
         public Server(string settings) {
@@ -46,6 +57,10 @@ namespace CaldalioServer {
             Console.WriteLine("listening on " + server.Start(args.Length > 1 ? int.Parse(args[1]) : 5080));
             Thread.Sleep(Timeout.Infinite);
         }
+
+        public void AddCard(string type, string serial, string pin, int value) => cards[(type, serial, pin)] = value;
+
+        public void PayOrder(string orderId) => orders[orderId].Paid = true;
 
         /// <summary>Starts listening on 127.0.0.1 (port 0: a free one) and returns the address.</summary>
         public string Start(int port) {
@@ -69,6 +84,7 @@ namespace CaldalioServer {
             Account user = accounts.GetValueOrDefault(V("UserName"));
             bool clientKnown = V("client_id") == client["client_id"];
             bool clientSecret = clientKnown && V("client_secret") == client["client_secret"];
+            bool Service(string clientId, string serviceId) => V(clientId) == client["client_id"] && V(serviceId) == client["service_id"];
             switch (path) {
                 case "/account/checklogin":
                     return clientSecret && user != null && user.Password == V("Password") ? Token(user) : Refuse(-1, "wrong user name or password");
@@ -131,6 +147,48 @@ namespace CaldalioServer {
                     return Results.Text("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
                         + $"<AppOpenInfoReportResponse xmlns=\"http://sdkws.igosu.example/gWS.asmx/\"><AppOpenInfoReportResult>{reported}</AppOpenInfoReportResult>"
                         + "</AppOpenInfoReportResponse></soap:Body></soap:Envelope>", "text/xml");
+                case "/paygate/init":
+                    if (!Service("client_id", "service_id") || !int.TryParse(V("amount"), out int amount)
+                        || V("signature") != Md5(V("client_id") + V("service_id") + V("order_id") + amount + "gosu" + V("redirect_url") + client["servicekey"])
+                        || !orders.TryAdd(V("order_id"), new Order { Info = V("order_info"), Amount = amount }))
+                        return Json(new { Code = -1, Message = "order refused" });
+                    return Json(new { Code = 1, Data = "https://id.caldalio.example/Paygate/CheckoutMobile?token=" + orders[V("order_id")].Token });
+                case "/paygate/queryorder":
+                    if (!Service("client_id", "service_id") || V("Signature") != Md5(V("client_id") + V("service_id") + V("order_id") + client["servicekey"])
+                        || !orders.TryGetValue(V("order_id"), out Order queried))
+                        return Json(new { Code = -1, Message = "unknown order" });
+                    return Json(new { Code = 1, Data = new { order_id = V("order_id"), order_info = queried.Info, amount = queried.Amount } });
+                case "/payment/mobilerecharge":
+                    if (Service("clientid", "serviceid") && V("servicekey") == client["servicekey"] && WsSigned(V, "clientid", "serviceid", "orderid", "amount")
+                        && orders.TryGetValue(V("orderid"), out Order paid) && paid.Paid && !paid.Recharged && V("amount") == paid.Amount.ToString()) {
+                        paid.Recharged = true;
+                        return Results.Text("1");
+                    }
+                    return Results.Text("0");
+                case "/payment/topupcard":
+                    if (user == null || !Service("ClientID", "ServiceID") || V("Signature") != Md5(V("ClientID") + V("ServiceID") + V("OrderID") + "0direct" + client["servicekey"]))
+                        return Json(new { code = -99, msg = "bad signature" });
+                    if (!cards.Remove((V("cardtype"), V("Serial"), V("PinNumber")), out int topUpValue))
+                        return Json(new { code = -1, msg = "card refused" });
+                    Order topped = orders.GetValueOrDefault(V("OrderID")) ?? (orders[V("OrderID")] = new Order { Info = V("OrderInfo"), Amount = topUpValue });
+                    topped.Paid = true;
+                    return Json(new {
+                        code = 0, msg = "card accepted", data = JsonSerializer.Serialize(new {
+                            LogID = ++logs, ServiceID = V("ServiceID"), ServiceName = "card top-up", OrderID = V("OrderID"), OrderInfo = topped.Info,
+                            Created = DateTime.Now.ToString("s"), topped.Amount, RedirectURL = "", Signature = V("Signature"), Status = 1,
+                            ResponseMsg = "paid", WalletID = user.Id, UserName = user.Name, user.Balance, Promotion = 0, Enabled = true
+                        })
+                    });
+                case "/account/gamerechargeformobile":
+                    return Json(user != null && V("game") == client["gameid"] && WsSigned(V, "UserName", "game", "IP")
+                        && cards.Remove((V("cardType"), V("Serial"), V("PinNumber")), out int gameValue)
+                        ? new { code = 1, msg = $"{gameValue} recharged to server {V("server")}" } : new { code = -1, msg = "card refused" });
+                case "/account/walletrechargeformobile":
+                    if (user == null || !WsSigned(V, "UserName", "cardtype", "Serial", "PinNumber", "IP")
+                        || !cards.Remove((V("cardtype"), V("Serial"), V("PinNumber")), out int walletValue))
+                        return Json(new { code = -1, msg = "card refused" });
+                    user.Balance += walletValue;
+                    return Json(new { code = 1, msg = walletValue + " added to the wallet" });
                 default:
                     return Results.NotFound();
             }

@@ -263,7 +263,7 @@ namespace com.caldalio.caldalioSDK {
                                           (string)jSON["Data"]["order_id"] +
                                           (string)jSON["Data"]["amount"] +
                                           "testwsYOUR_WS_SECRET");
-            form_reCharge.AddField("signature", _config.client_id);
+            form_reCharge.AddField("signature", signature_reCharge);
             WWW rt_ReCharge = new WWW(
                 "https://id.caldalio.example/payment/MobileRecharge", form_reCharge);
             yield return rt_ReCharge;
@@ -380,7 +380,7 @@ namespace com.caldalio.caldalioSDK {
                                                       topUp.data.OrderID +
                                                       topUp.data.Amount +
                                                       "testwsYOUR_WS_SECRET");
-                        form_reCharge.AddField("signature", _config.client_id);
+                        form_reCharge.AddField("signature", signature_reCharge);
                         WWW rt_ReCharge =
                             new WWW(
                                 "https://id.caldalio.example/payment/MobileRecharge",
