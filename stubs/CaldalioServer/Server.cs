@@ -70,7 +70,7 @@ namespace CaldalioServer {
             app.Urls.Add("http://127.0.0.1:" + port);
             app.Run(async ctx => {
                 IFormCollection form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
-                string body = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
+                string body = form == null ? await new StreamReader(ctx.Request.Body).ReadToEndAsync() : null;
                 string V(string key) => ctx.Request.Query.TryGetValue(key, out var q) ? q.ToString() : form != null ? form[key].ToString() : "";
                 IResult result;
                 lock (accounts) result = Answer(ctx.Request.Path.Value.ToLowerInvariant(), V, body);
@@ -82,12 +82,14 @@ namespace CaldalioServer {
 
         IResult Answer(string path, Func<string, string> V, string body) {
             Account user = accounts.GetValueOrDefault(V("UserName"));
+            bool passwordRight = user != null && user.Password == V("Password");
             bool clientKnown = V("client_id") == client["client_id"];
             bool clientSecret = clientKnown && V("client_secret") == client["client_secret"];
             bool Service(string clientId, string serviceId) => V(clientId) == client["client_id"] && V(serviceId) == client["service_id"];
+            bool TakeCard(out int value) => cards.Remove((V("cardtype"), V("Serial"), V("PinNumber")), out value);
             switch (path) {
                 case "/account/checklogin":
-                    return clientSecret && user != null && user.Password == V("Password") ? Token(user) : Refuse(-1, "wrong user name or password");
+                    return clientSecret && passwordRight ? Token(user) : Refuse(-1, "wrong user name or password");
                 case "/account/registermobile":
                     if (!clientKnown || !WsSigned(V, "UserName", "Password", "IP")) return Refuse(-99, "bad signature");
                     return user != null ? Refuse(-2, "user name taken") : Token(Add(V("UserName"), V("Password"), ""));
@@ -120,7 +122,7 @@ namespace CaldalioServer {
                     old.Password = V("Password");
                     return Results.Text("1");
                 case "/account/duoauthorization":
-                    return clientKnown && user != null && user.Password == V("Password") ? Redirect(V, user) : Results.Unauthorized();
+                    return clientKnown && passwordRight ? Redirect(V, user) : Results.Unauthorized();
                 case "/account/authorization":
                     string partnerName = V("partner") + "_" + V("oldaccount");
                     if (!clientKnown) return Results.Unauthorized();
@@ -168,7 +170,7 @@ namespace CaldalioServer {
                 case "/payment/topupcard":
                     if (user == null || !Service("ClientID", "ServiceID") || V("Signature") != Md5(V("ClientID") + V("ServiceID") + V("OrderID") + "0direct" + client["servicekey"]))
                         return Json(new { code = -99, msg = "bad signature" });
-                    if (!cards.Remove((V("cardtype"), V("Serial"), V("PinNumber")), out int topUpValue))
+                    if (!TakeCard(out int topUpValue))
                         return Json(new { code = -1, msg = "card refused" });
                     Order topped = orders.GetValueOrDefault(V("OrderID")) ?? (orders[V("OrderID")] = new Order { Info = V("OrderInfo"), Amount = topUpValue });
                     topped.Paid = true;
@@ -181,11 +183,11 @@ namespace CaldalioServer {
                     });
                 case "/account/gamerechargeformobile":
                     return Json(user != null && V("game") == client["gameid"] && WsSigned(V, "UserName", "game", "IP")
-                        && cards.Remove((V("cardType"), V("Serial"), V("PinNumber")), out int gameValue)
+                        && TakeCard(out int gameValue)
                         ? new { code = 1, msg = $"{gameValue} recharged to server {V("server")}" } : new { code = -1, msg = "card refused" });
                 case "/account/walletrechargeformobile":
                     if (user == null || !WsSigned(V, "UserName", "cardtype", "Serial", "PinNumber", "IP")
-                        || !cards.Remove((V("cardtype"), V("Serial"), V("PinNumber")), out int walletValue))
+                        || !TakeCard(out int walletValue))
                         return Json(new { code = -1, msg = "card refused" });
                     user.Balance += walletValue;
                     return Json(new { code = 1, msg = walletValue + " added to the wallet" });
