@@ -22,6 +22,7 @@ public class SdkTests {
     [InlineData("{\"code\":\"-4\",\"message\":\"x\"}", true, -4, "Mật khẩu không hợp lệ")]
     [InlineData("{\"code\":\"-3\"}", true, 0, null)]
     [InlineData("{\"message\":\"x\"}", false, 0, null)]
+    [InlineData("{\"msg\":\"wrong code, try again\"}", false, 0, null)]
     public void CheckErrosMapsTheCode(string reply, bool hasCode, int code, string message) {
         bool called = false;
         CaldalioSdkHellper.check_erros(reply, (ok, e) => {

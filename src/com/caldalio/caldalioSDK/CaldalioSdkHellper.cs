@@ -99,28 +99,33 @@ namespace com.caldalio.caldalioSDK{
 		}
 
 		/// <summary>
-		/// Calls erros with true and a CODE_ERROS when the reply text holds 'code', and with false
+		/// Calls erros with true and a CODE_ERROS when the reply holds a code key, and with false
 		/// and null otherwise. The reply is parsed by hand, so it must be a flat one-level object.
 		/// </summary>
 		public static void check_erros(string _result,Action<bool,CODE_ERROS> erros){
 			Debug.Log(_result);
-			// Contains tests the raw text anywhere, so the lookup further down still needs a key
-			// that parses out as exactly code.
+			// Contains tests the raw text anywhere; a reply whose keys hold no exact code still
+			// gives false and null below.
 			if(_result.Contains("code")){
 				_result=_result.TrimStart(new char[]{'{'});
 				_result=_result.TrimEnd(new char[]{'}'});
 				// Example: with '{"code":"-4","message":"x"}', the braces are stripped, the comma
 				// split gives '"code":"-4"' and '"message":"x"', and each part is cut at ':' with
-				// quotes and backslashes removed, giving code mapped to -4. Values must hold no
-				// comma or colon, and each key may appear once, since Add rejects a repeat.
+				// quotes and backslashes removed, giving code mapped to -4. A part with no colon is
+				// skipped, and each key may appear once, since Add rejects a repeat.
 				string[] _datas=_result.Split(new char[]{','});
 				Dictionary<string,string> inDictionary=new Dictionary<string, string>();
 				for(var i=0;i<_datas.Length;i++){
 					string[] _valuecut=_datas[i].Split(new char[]{':'});
+					if(_valuecut.Length<2) continue;
 					Debug.Log(Regex.Replace(_valuecut[0],"\"|\\\\","")+"add}"+Regex.Replace(_valuecut[1],"\"|\\\\",""));
 					inDictionary.Add(Regex.Replace(_valuecut[0],"\"|\\\\",""),Regex.Replace(_valuecut[1],"\"|\\\\",""));
 				}
 
+				if(!inDictionary.ContainsKey("code")){
+					erros(false,null);
+					return;
+				}
 				Debug.Log(inDictionary["code"]);
 				// A code matching no case leaves ces with code 0 and a null message, yet erros
 				// still receives true.
