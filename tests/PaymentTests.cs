@@ -19,6 +19,7 @@ public partial class ServiceTests {
         Assert.Equal(1, order.code);
         Assert.Matches("^https://id\\.caldalio\\.example/Paygate/CheckoutMobile\\?sdk=1&token=[0-9a-f]{32}&access_token="
             + CaldalioSDK.accecstoken + "$", order.message);
+        Assert.Equal(-1, Pay(cb => CaldalioSDK.handle_Order("order-1", "gems", 10000, cb)).code);
     }
 
     [Fact]

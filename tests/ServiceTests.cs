@@ -68,10 +68,10 @@ public partial class ServiceTests {
     public void PhoneCodeIsVerified() {
         Register("cat");
         bool sent = false, wrong = true, right = false;
-        string sms = Logged(() => CaldalioSDK.reg_codeactive("cat", "0900000001", ok => sent = ok));
-        string code = Regex.Match(sms, @"SMS to 0900000001: (\d+)").Groups[1].Value;
-        CaldalioSDK.VerifyOTP(code + "9", "cat", "0900000001", ok => wrong = ok);
-        CaldalioSDK.VerifyOTP(code, "cat", "0900000001", ok => right = ok);
+        string sms = Logged(() => CaldalioSDK.reg_codeactive("cat", "+84900000001", ok => sent = ok));
+        string code = Regex.Match(sms, @"SMS to \+84900000001: (\d+)").Groups[1].Value;
+        CaldalioSDK.VerifyOTP(code + "9", "cat", "+84900000001", ok => wrong = ok);
+        CaldalioSDK.VerifyOTP(code, "cat", "+84900000001", ok => right = ok);
         Assert.True(sent);
         Assert.False(wrong);
         Assert.True(right);
@@ -87,6 +87,9 @@ public partial class ServiceTests {
         Assert.True(linked);
         Assert.False(again);
         Assert.Equal(old.UserID, Result(cb => CaldalioSDK.login("dan2", "pw2", cb)).profile.UserID);
+        Environment.SetEnvironmentVariable("WWW_SERVER", "http://127.0.0.1:1");
+        CaldalioSDK.lienkettaikhoan("dan2", "dan3", "pw3", ok => again = ok);
+        Assert.False(again);
     }
 
     [Fact]
@@ -100,7 +103,7 @@ public partial class ServiceTests {
         PROFILE eve = Register("eve");
         string duoCode = Code(CaldalioSDK.oauthDuo() + "&UserName=eve&Password=pw");
         Assert.Equal(eve.UserID, Result(cb => Run(CaldalioSDK.requestTokenID(duoCode, cb))).profile.UserID);
-        Assert.Equal("", Result(cb => Run(CaldalioSDK.requestTokenID(duoCode, cb))).profile.UserName);
+        Assert.Equal((false, null), Result(cb => Run(CaldalioSDK.requestTokenID(duoCode, cb))));
         var google = Result(cb => Run(CaldalioSDK.requestTokenID(Code(CaldalioSDK.oauGoogle()), cb)));
         Assert.True(google.ok);
         Assert.Equal(google.profile.UserID, Result(cb => Run(CaldalioSDK.requestTokenID(Code(CaldalioSDK.oauGoogle()), cb))).profile.UserID);

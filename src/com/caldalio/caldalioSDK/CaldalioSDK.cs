@@ -129,8 +129,8 @@ namespace com.caldalio.caldalioSDK {
 
             Debug.Log(w.text.ToString());
             JSONNode jSON = JSON.Parse(w.text.ToString());
-            string value = jSON["Data"].ToString().Split('=')[1]
-                .Split('"')[0];
+            string[] data = jSON["Data"].ToString().Split('=');
+            string value = data.Length > 1 ? data[1].Split('"')[0] : "";
             result(new CODE_ERROS {
                 code = jSON["Code"].AsInt,
                 message = string.Format(
@@ -146,7 +146,7 @@ namespace com.caldalio.caldalioSDK {
             string signature = CaldalioSdkHellper.GetMd5Hash(Username + phone +
                 "testwsYOUR_WS_SECRET");
             string url =
-                $"https://id.caldalio.example/account/SendSMS?Username={Username}&PhoneNumber={phone}&wsUserName=testws&Signature={signature}";
+                $"https://id.caldalio.example/account/SendSMS?Username={Uri.EscapeDataString(Username)}&PhoneNumber={Uri.EscapeDataString(phone)}&wsUserName=testws&Signature={signature}";
             Debug.Log(url);
             WWW w = new WWW(url);
             yield return w;
@@ -267,7 +267,7 @@ namespace com.caldalio.caldalioSDK {
             WWW rt_ReCharge = new WWW(
                 "https://id.caldalio.example/payment/MobileRecharge", form_reCharge);
             yield return rt_ReCharge;
-            if (int.Parse(rt_ReCharge.text.ToString()) == 1) {
+            if (int.TryParse(rt_ReCharge.text.ToString(), out int recharged) && recharged == 1) {
                 code(new CODE_ERROS() {
                     code = 1,
                     message = "NẠP THẺ THÀNH CÔNG !"
@@ -388,7 +388,7 @@ namespace com.caldalio.caldalioSDK {
                         yield return rt_ReCharge;
                         Debug.Log(rt_ReCharge.text);
                         if (rt_ReCharge.error == null) {
-                            if (int.Parse(rt_ReCharge.text.ToString()) == 1)
+                            if (int.TryParse(rt_ReCharge.text.ToString(), out int recharged) && recharged == 1)
                                 code(new CODE_ERROS {
                                     code = 1,
                                     message = "NẠP THẺ THÀNH CÔNG !"
@@ -444,7 +444,7 @@ namespace com.caldalio.caldalioSDK {
             WWW w = new WWW(Linkurl, form);
             yield return w;
             Debug.Log(w.text.ToString());
-            if (int.Parse(w.text.ToString()) == 1) {
+            if (int.TryParse(w.text.ToString(), out int linked) && linked == 1) {
                 result(true);
             }
             else {
@@ -462,7 +462,12 @@ namespace com.caldalio.caldalioSDK {
             yield return www;
             Debug.Log(www.text.ToString());
             _profile = CaldalioSdkHellper.BaseProfile(www.text.ToString());
-            result(true, _profile);
+            if (www.error == null && !string.IsNullOrEmpty(_profile.UserID)) {
+                result(true, _profile);
+            }
+            else {
+                result(false, null);
+            }
         }
 
         public static IEnumerator requestTokenID(string _code,
@@ -625,7 +630,7 @@ namespace com.caldalio.caldalioSDK {
                 $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n<soap:Body>\r\n<AppOpenInfoReport xmlns=\"http://sdkws.igosu.example/gWS.asmx/\">\r\n<UserName>{username}</UserName>\r\n<Server>{server}</Server>\r\n<RoleID>{RoleID}</RoleID>\r\n<ClientID>{ClientID}</ClientID>\r\n<ClientName>{ClientName}</ClientName>\r\n<ClientVersion>{ClientVersion}</ClientVersion>\r\n<SdkVersion>{SdkVersion}</SdkVersion>\r\n<Platform>{Platform}</Platform>\r\n<DeviceModel>{SystemInfo.deviceModel}</DeviceModel>\r\n<DeviceVersion>{DeviceVersion}</DeviceVersion>\r\n<MacAddress>{DeviceModel}</MacAddress>\r\n<wsUserName>{wsUserName}</wsUserName>\r\n<wsSignature>{wsSignature}</wsSignature>\r\n<ProviderID>{CaldalioSDK._config.providerid}</ProviderID></AppOpenInfoReport>\r\n</soap:Body></soap:Envelope>";
             var headers = new System.Collections.Generic.Dictionary<string, string>();
             headers["Content-Type"] = "text/xml";
-            headers["Content-Length"] = httpBody.Length.ToString();
+            headers["Content-Length"] = System.Text.Encoding.UTF8.GetByteCount(httpBody).ToString();
             headers["SOAPAction"] = "http://sdkws.igosu.example/gWS.asmx/AppOpenInfoReport";
             Debug.Log(httpBody);
             char[] charArray = httpBody.ToCharArray();
