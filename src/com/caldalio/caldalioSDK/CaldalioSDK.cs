@@ -36,8 +36,8 @@ namespace com.caldalio.caldalioSDK {
         }
 
         public static void reg_fast_account(Action<bool, PROFILE> result) {
-            instancle.StopCoroutine(nameof(handleRegFastAcount));
-            instancle.StartCoroutine(handleRegFastAcount(result));
+            instancle.StopCoroutine(nameof(handle_regFastAccount));
+            instancle.StartCoroutine(handle_regFastAccount(result));
         }
 
         public static void
@@ -67,7 +67,7 @@ namespace com.caldalio.caldalioSDK {
 
         public static void lienkettaikhoan(string username,string newUsername,string pass, Action<bool> result)
         {
-            instancle.StartCoroutine(_lienketaikhoan(username, newUsername, pass,
+            instancle.StartCoroutine(handle_lienkettaikhoan(username, newUsername, pass,
                 result));
         }
 
@@ -107,19 +107,19 @@ namespace com.caldalio.caldalioSDK {
         }
 
         public static IEnumerator handle_Order(string OrderID,
-            string OrderInfo, int amout, Action<CODE_ERROS> result) {
+            string OrderInfo, int amount, Action<CODE_ERROS> result) {
             WWWForm form = new WWWForm();
             string signature = CaldalioSdkHellper.GetMd5Hash(_config.client_id +
                                                          _config.service_id +
                                                          OrderID +
-                                                         amout +
+                                                         amount +
                                                          "gosuhttp://gosusdk.example/" +
                                                          _config.servicekey);
             form.AddField("client_id", _config.client_id);
             form.AddField("service_id", _config.service_id);
             form.AddField("order_id", OrderID);
             form.AddField("order_info", OrderInfo);
-            form.AddField("amount", amout);
+            form.AddField("amount", amount);
             form.AddField("redirect_url", "http://gosusdk.example/");
             form.AddField("payment_method", "caldalio");
             form.AddField("signature", signature);
@@ -213,7 +213,7 @@ namespace com.caldalio.caldalioSDK {
             Debug.Log(w.text);
         }
 
-        private static IEnumerator handleRegFastAcount(
+        private static IEnumerator handle_regFastAccount(
             Action<bool, PROFILE> result) {
             WWWForm form = new WWWForm();
             form.AddField("UserName", SystemInfo.deviceUniqueIdentifier);
@@ -434,7 +434,7 @@ namespace com.caldalio.caldalioSDK {
                 "testws" ,signature, "127.0.0.1", "12345678", "12345678");
         }
 
-        private static IEnumerator _lienketaikhoan(string username,string newUsername,string pass, Action<bool> result) {
+        private static IEnumerator handle_lienkettaikhoan(string username,string newUsername,string pass, Action<bool> result) {
             string Linkurl =
                 "https://id.caldalio.example/account/LinkAccount";
             WWWForm form = new WWWForm();
@@ -486,7 +486,7 @@ namespace com.caldalio.caldalioSDK {
         }
 
         public static IEnumerator requesCaldalio(string username,
-            Action<CODE_PAYMENT> reuslt) {
+            Action<CODE_PAYMENT> result) {
             string url =
                 "https://id.caldalio.example/account/GetWalletInfo";
             WWWForm form = new WWWForm();
@@ -499,13 +499,13 @@ namespace com.caldalio.caldalioSDK {
             yield return www;
             Debug.Log(www.text);
             if (www.text.ToString() == "" || www.text.ToString() == null) {
-                reuslt(new CODE_PAYMENT {
+                result(new CODE_PAYMENT {
                     Balance = -1
                 });
             }
             else {
                 var jsonNode = JSON.Parse(www.text.ToString());
-                reuslt(new CODE_PAYMENT {
+                result(new CODE_PAYMENT {
                     WalletID = jsonNode["WalletID"],
                     UserName = jsonNode["UserName"],
                     Balance = jsonNode["Balance"].AsInt,
@@ -525,10 +525,10 @@ namespace com.caldalio.caldalioSDK {
         }
 
         public static IEnumerator WalletRechargeForMobile(string Username,
-            int cartype, string Serial, string PinNumber,
+            int cardtype, string Serial, string PinNumber,
             Action<CODE_ERROS> code) {
             string TypeCard = "";
-            switch (cartype) {
+            switch (cardtype) {
                 case 1:
                     TypeCard = "bit";
                     break;
@@ -558,7 +558,7 @@ namespace com.caldalio.caldalioSDK {
             form.AddField("PinNumber", PinNumber);
             form.AddField("IP", "127.0.0.1");
             form.AddField("wsUserName", "testws");
-            Debug.Log(cartype);
+            Debug.Log(cardtype);
             var signatureCode = CaldalioSdkHellper.GetMd5Hash(Username + TypeCard + Serial + PinNumber+
                 "127.0.0.1" +
                 "testwsYOUR_WS_SECRET");
@@ -621,13 +621,13 @@ namespace com.caldalio.caldalioSDK {
             string ClientVersion = "1.01";
             string SdkVersion = "2.01";
             string Platform = "editor";
-            string DeviceModel = "null";
+            string MacAddress = "null";
             string DeviceVersion = "N/A";
             string wsUserName = "sdkmobile";
             string wsSignature = CaldalioSdkHellper.GetMd5Hash(CaldalioSDK._profile.UserName +
                                                            "sdkmobileYOUR_SDK_SECRET");
             string httpBody =
-                $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n<soap:Body>\r\n<AppOpenInfoReport xmlns=\"http://sdkws.igosu.example/gWS.asmx/\">\r\n<UserName>{username}</UserName>\r\n<Server>{server}</Server>\r\n<RoleID>{RoleID}</RoleID>\r\n<ClientID>{ClientID}</ClientID>\r\n<ClientName>{ClientName}</ClientName>\r\n<ClientVersion>{ClientVersion}</ClientVersion>\r\n<SdkVersion>{SdkVersion}</SdkVersion>\r\n<Platform>{Platform}</Platform>\r\n<DeviceModel>{SystemInfo.deviceModel}</DeviceModel>\r\n<DeviceVersion>{DeviceVersion}</DeviceVersion>\r\n<MacAddress>{DeviceModel}</MacAddress>\r\n<wsUserName>{wsUserName}</wsUserName>\r\n<wsSignature>{wsSignature}</wsSignature>\r\n<ProviderID>{CaldalioSDK._config.providerid}</ProviderID></AppOpenInfoReport>\r\n</soap:Body></soap:Envelope>";
+                $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">\r\n<soap:Body>\r\n<AppOpenInfoReport xmlns=\"http://sdkws.igosu.example/gWS.asmx/\">\r\n<UserName>{username}</UserName>\r\n<Server>{server}</Server>\r\n<RoleID>{RoleID}</RoleID>\r\n<ClientID>{ClientID}</ClientID>\r\n<ClientName>{ClientName}</ClientName>\r\n<ClientVersion>{ClientVersion}</ClientVersion>\r\n<SdkVersion>{SdkVersion}</SdkVersion>\r\n<Platform>{Platform}</Platform>\r\n<DeviceModel>{SystemInfo.deviceModel}</DeviceModel>\r\n<DeviceVersion>{DeviceVersion}</DeviceVersion>\r\n<MacAddress>{MacAddress}</MacAddress>\r\n<wsUserName>{wsUserName}</wsUserName>\r\n<wsSignature>{wsSignature}</wsSignature>\r\n<ProviderID>{CaldalioSDK._config.providerid}</ProviderID></AppOpenInfoReport>\r\n</soap:Body></soap:Envelope>";
             var headers = new System.Collections.Generic.Dictionary<string, string>();
             headers["Content-Type"] = "text/xml";
             headers["Content-Length"] = System.Text.Encoding.UTF8.GetByteCount(httpBody).ToString();
