@@ -305,7 +305,7 @@ namespace com.caldalio.caldalioSDK {
             JSONNode jSON = JSON.Parse(rt.text.ToString());
             code(new CODE_ERROS() {
                 code = jSON["code"].AsInt,
-                message = (string)jSON["msg"]
+                message = jSON["msg"]
             });
         }
 
@@ -340,7 +340,7 @@ namespace com.caldalio.caldalioSDK {
                     JSON.Parse(www.text.Trim('\"')
                         .ToString());
                 if (jSON["code"].AsInt == 0) {
-                    JSONNode jsonNode = JSON.Parse((string)jSON["data"]);
+                    JSONNode jsonNode = JSON.Parse(jSON["data"]);
                     Debug.Log(jsonNode["LogID"]);
                     TopUpResult topUp = new TopUpResult {
                         code = jSON["code"].AsInt,
@@ -410,7 +410,7 @@ namespace com.caldalio.caldalioSDK {
                 else {
                     code(new CODE_ERROS {
                         code = -1,
-                        message = (string)jSON["msg"]
+                        message = jSON["msg"]
                     });
                 }
             }
@@ -456,8 +456,7 @@ namespace com.caldalio.caldalioSDK {
             Action<bool, PROFILE> result) {
             accecstoken = _acces;
             Debug.Log(_config.Version);
-            string version_temp = _config.Version.Trim();
-            string url = String.Format("https://id.caldalio.example/auth/profile?version={0}&access_token={1}&client_id={2}", version_temp, _acces, _config.client_id);
+            string url = String.Format("https://id.caldalio.example/auth/profile?version={0}&access_token={1}&client_id={2}", _config.Version.Trim(), _acces, _config.client_id);
             WWW www = new WWW(url);
             yield return www;
             Debug.Log(www.text.ToString());
@@ -574,7 +573,7 @@ namespace com.caldalio.caldalioSDK {
             JSONNode jSON = JSON.Parse(www.text.ToString());
             code(new CODE_ERROS {
                 code = jSON["code"].AsInt,
-                message = (string)jSON["msg"]
+                message = jSON["msg"]
             });
         }
 
@@ -633,8 +632,7 @@ namespace com.caldalio.caldalioSDK {
             headers["Content-Length"] = System.Text.Encoding.UTF8.GetByteCount(httpBody).ToString();
             headers["SOAPAction"] = "http://sdkws.igosu.example/gWS.asmx/AppOpenInfoReport";
             Debug.Log(httpBody);
-            char[] charArray = httpBody.ToCharArray();
-            WWW w = new WWW("http://sdkws.igosu.example/gWS.asmx",System.Text.Encoding.UTF8.GetBytes(charArray, 0, charArray.Length), headers);
+            WWW w = new WWW("http://sdkws.igosu.example/gWS.asmx",System.Text.Encoding.UTF8.GetBytes(httpBody), headers);
             yield return w;
             Debug.Log(w.text.ToString());
             if (w.error == null)

@@ -22,17 +22,14 @@ namespace com.caldalio.caldalioSDK{
 		/// through AsInt, so it arrives as an int while the rest stay strings.
 		/// </summary>
 		public static ACCESTOKEN BaseAccecsToken(string _data){
-			ACCESTOKEN ac=null;
 			JSONNode p=JSON.Parse(_data);
-			ac=new ACCESTOKEN()
+			return new ACCESTOKEN()
 			{
 				access_token=p["access_token"].Value,
 				token_type=p["token_type"].Value,
 				expires_in=p["expires_in"].AsInt,
 				refresh_token=p["refresh_token"].Value
 			};
-
-			return ac;
 		}
 
 		/// <summary>
@@ -52,9 +49,8 @@ namespace com.caldalio.caldalioSDK{
 		/// values.
 		/// </summary>
 		public static PROFILE BaseProfile(string _data){
-			PROFILE ac=null;
 			JSONNode p=JSON.Parse(_data);
-			ac=new PROFILE()
+			return new PROFILE()
 			{
 				UserID=p["UserID"].Value,
 				UserName=p["UserName"].Value,
@@ -66,8 +62,6 @@ namespace com.caldalio.caldalioSDK{
 				EnablePayment=p["EnablePayment"].AsInt,
 				EnablePayment_iOS=p["EnablePayment_iOS"].AsInt
 			};
-			
-			return ac;
 		}
 
 		/// <summary>
@@ -77,13 +71,12 @@ namespace com.caldalio.caldalioSDK{
 		/// field.
 		/// </summary>
 		public static CONFIG baseConfig(string _data){
-			CONFIG ac=null;
-			// Splits on newlines and on the space character taken from a one-space string, so no
+			// Splits on newlines and on spaces, so no
 			// entry may hold a space, whether around '=' or inside a value. For example,
 			// 'gameid=12' as the fifth entry becomes data[4] and yields '12'. Each value is the
 			// text between the first and second '='; all values but Version are trimmed.
-			string[] data=_data.ToString().Split(new char[]{'\n'," "[0]});
-			ac=new CONFIG(){
+			string[] data=_data.Split(new char[]{'\n',' '});
+			return new CONFIG(){
 				client_id=data[0].Split(new char[]{'='})[1].Trim(),
 				client_secret=data[1].Split(new char[]{'='})[1].Trim(),
 				service_id=data[2].Split(new char[]{'='})[1].Trim(),
@@ -95,7 +88,6 @@ namespace com.caldalio.caldalioSDK{
 				Version=data[8].Split(new char[]{'='})[1]
 
 			};
-			return ac;
 		}
 
 		/// <summary>
